@@ -1,0 +1,59 @@
+using MyDBTools;
+using MyLibrary.Plugin;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using UI.SysAdmin.Web.Models;
+
+namespace UI.SysAdmin.Web.BL
+{
+    public class Task
+    {
+        /// <summary>
+        /// 反序列化字串順便排序
+        /// </summary>
+        /// <param name="pString"></param>
+        /// <returns></returns>
+        public IEnumerable<TaskModel> Create(string pString)
+        {
+            var task = YAXLibExt.GetDeserializeData<List<TaskModel>>(pString).OrderBy(x => x.Order).ThenBy(x => x.Name);
+            return task;
+        }
+
+        /// <summary>
+        /// 讀取檔案順便排序
+        /// </summary>
+        /// <param name="pStream"></param>
+        /// <returns></returns>
+        public IEnumerable<TaskModel> Create(Stream pStream)
+        {
+            var jString = string.Empty;
+            using (StreamReader reader = new StreamReader(pStream, Encoding.Default))
+            {
+                jString = reader.ReadToEnd();
+            }
+            return this.Create(jString);
+        }
+
+        public DataSet ExecuteSqlGetData(string pSql)
+        {
+            var jSqlCn = MyLibrary.ConfigExt.GetConnectionString(MyLibrary.EnumExt.ConfigEnum.AdminDb);
+            var jSqlDapter = new System.Data.SqlClient.SqlDataAdapter(pSql, jSqlCn);
+
+            var jDataSet = new DataSet();
+            jSqlDapter.Fill(jDataSet);
+            return jDataSet;
+        }
+
+        public int ExecuteSql(string pSql)
+        {
+            var jCmd = new System.Data.SqlClient.SqlCommand();
+            jCmd.CommandText = pSql;
+            var jDataSet = DBSQLTool.GetDBExec(ref jCmd);
+            return jDataSet;
+        }
+    }
+}
