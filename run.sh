@@ -5,11 +5,12 @@ set -e
 cd "$(dirname "$0")"
 dotnet build SysAdmin.Web.slnx -nologo -v q
 mkdir -p .run
+trap exit INT TERM
 trap 'kill $(jobs -p) 2>/dev/null; wait' EXIT
 dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll 1433 .run/data &
 fastcgi-mono-server4 /applications=/:"$PWD/src/SysAdmin.Web" /socket=tcp:127.0.0.1:9000 &
 nginx -c "$PWD/nginx.conf" -p "$PWD/.run" &
-for i in $(seq 60); do curl -sf -o /dev/null http://127.0.0.1:8080/FrmTask.aspx && break; sleep 1; done
+for i in $(seq 60); do curl -sf -o /dev/null http://127.0.0.1:8080/FrmTask.aspx && (: </dev/tcp/127.0.0.1/1433) 2>/dev/null && break; sleep 1; done
 if [ "$1" = test ]; then dotnet test tests/SysAdmin.Web.Tests --no-build; exit; fi
 echo "http://127.0.0.1:8080/FrmTask.aspx（Ctrl-C 結束）"
 wait
