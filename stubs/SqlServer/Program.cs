@@ -46,8 +46,9 @@ void Serve(TcpClient pClient)
             {
                 try
                 {
+                    int jHeadersLength = BitConverter.ToInt32(jData, 0);
                     if (jType == 0x01) // SQL Batch
-                        Execute(jOut, jDbName, Encoding.Unicode.GetString(jData, BitConverter.ToInt32(jData, 0), jData.Length - BitConverter.ToInt32(jData, 0)), new());
+                        Execute(jOut, jDbName, Encoding.Unicode.GetString(jData, jHeadersLength, jData.Length - jHeadersLength), new());
                     else if (jType == 0x03) // RPC：sp_executesql
                     {
                         var jValues = ReadRpcParameters(jData);
@@ -117,8 +118,11 @@ List<KeyValuePair<string, string>> ReadRpcParameters(byte[] pData)
         {
             jIsNull = BitConverter.ToUInt64(pData, i) == ulong.MaxValue;
             i += 8;
-            for (int jChunk; !jIsNull && (jChunk = BitConverter.ToInt32(pData, i)) > 0; i += 4 + jChunk) jValue.Write(pData, i + 4, jChunk);
-            if (!jIsNull) i += 4;
+            if (!jIsNull)
+            {
+                for (int jChunk; (jChunk = BitConverter.ToInt32(pData, i)) > 0; i += 4 + jChunk) jValue.Write(pData, i + 4, jChunk);
+                i += 4;
+            }
         }
         else
         {
