@@ -43,6 +43,9 @@ namespace UI.SysAdmin.Web.Tests
             Assert.Equal(new[] { "AdminDb", "Ext1", "Ext2" }, Directory.GetFiles(jFolder, "*.bak").Select(x => Path.GetFileName(x).Split('-')[0]).OrderBy(x => x));
 
             Assert.Throws<ArgumentNullException>(() => new BL.Database().BackupData("", true, 1, null));
+
+            // 同時多個要求檢查主機，各自的命令不互相干擾
+            System.Threading.Tasks.Parallel.For(0, 40, i => Assert.True(new BL.Database().IsSameHost()));
         }
     }
 }

@@ -1,5 +1,6 @@
 using MyDBTools;
 using MyLibrary;
+using System;
 using System.Data.SqlClient;
 
 namespace UI.SysAdmin.Web.SQL
@@ -9,8 +10,8 @@ namespace UI.SysAdmin.Web.SQL
     /// </summary>
     internal class Database
     {
-        private static string gSql = "";
-        private static SqlCommand gCmd = null;
+        [ThreadStatic] private static string gSql;
+        [ThreadStatic] private static SqlCommand gCmd;
 
         #region BackupData
 
