@@ -200,7 +200,7 @@ namespace UI.SysAdmin.Web
             var jMethodName = (sender as Button).Text;
             gLogger.Info("執行動作：{0}！", jMethodName);
             var jGridViewRow = (sender as Button).NamingContainer as GridViewRow;
-            var jTask = jTasks.Where(x => x.Order == jGridViewRow.RowIndex + 1).FirstOrDefault();
+            var jTask = jTasks?.ElementAtOrDefault(jGridViewRow.RowIndex);
             try
             {
                 if (jTask != null && !string.IsNullOrEmpty(jTask.SqlContent))
@@ -241,7 +241,7 @@ namespace UI.SysAdmin.Web
             var jMethodName = (sender as LinkButton).Text;
             gLogger.Info("執行動作：{0}！", jMethodName);
             var jGridViewRow = (sender as LinkButton).NamingContainer as GridViewRow;
-            var jTask = jTasks.Where(x => x.Order == jGridViewRow.RowIndex + 1).FirstOrDefault();
+            var jTask = jTasks?.ElementAtOrDefault(jGridViewRow.RowIndex);
             try
             {
                 // 檔名
@@ -283,7 +283,7 @@ namespace UI.SysAdmin.Web
             var jMethodName = (sender as LinkButton).Text;
             gLogger.Info("執行動作：{0}！", jMethodName);
             var jGridViewRow = (sender as LinkButton).NamingContainer as GridViewRow;
-            var jTask = jTasks.Where(x => x.Order == jGridViewRow.RowIndex + 1).FirstOrDefault();
+            var jTask = jTasks?.ElementAtOrDefault(jGridViewRow.RowIndex);
 
             try
             {

@@ -72,6 +72,23 @@ namespace UI.SysAdmin.Web.Tests
         }
 
         [Fact]
+        public void RunSql_RowsRunTheirOwnTaskWhateverTheOrder()
+        {
+            var jSite = new Site();
+            jSite.Import((20, "後", "SELECT 1"), (10, "前", ""));
+            jSite.Click(0, "btnSqlButtonText");
+            Assert.Contains("lblState_0\" class=\"label label-danger\">Fail</span>", jSite.Html);
+            jSite.Click(1, "btnSqlButtonText");
+            Assert.Contains("lblState_1\" class=\"label label-success\">Success</span>", jSite.Html);
+            Assert.StartsWith("10 前 ", jSite.Click(0, "ltnMessage").Content.ReadAsStringAsync().Result);
+
+            // 另一個分頁重新開啟頁面後，原分頁的按鈕找不到批次
+            jSite.Open();
+            jSite.Click(1, "btnSqlButtonText");
+            Assert.Contains("alert(\"沒有東西可以執行！\")", jSite.Html);
+        }
+
+        [Fact]
         public void DownloadResult_GivesWorkbookWithSelectedRows()
         {
             var jSite = new Site();

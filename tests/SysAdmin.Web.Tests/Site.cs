@@ -20,7 +20,12 @@ namespace UI.SysAdmin.Web.Tests
         /// </summary>
         public string Html { get; private set; }
 
-        public Site() { Html = gClient.GetStringAsync("FrmTask.aspx").Result; }
+        public Site() { Html = Open(); }
+
+        /// <summary>
+        /// 以同一個工作階段開啟頁面（如另一個分頁），傳回其 HTML
+        /// </summary>
+        public string Open() { return gClient.GetStringAsync("FrmTask.aspx").Result; }
 
         /// <summary>
         /// 以頁面的隱藏欄位回傳表單，頁面回應則更新 Html，下載則傳回檔案
