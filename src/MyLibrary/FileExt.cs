@@ -47,7 +47,13 @@ namespace MyLibrary
             jResponse.ContentType = pContentType;
             jResponse.AddHeader("Content-Disposition", "attachment; filename=" + HttpUtility.UrlPathEncode(pFileName));
             jResponse.BinaryWrite(pData);
-            if (pIsEndResponse) jResponse.End();
+            if (pIsEndResponse)
+            {
+                // 不用 Response.End()：它中止執行緒，在 Mono 上會讓之後的要求偶爾出現 ThreadStateException
+                jResponse.Flush();
+                jResponse.SuppressContent = true;
+                HttpContext.Current.ApplicationInstance.CompleteRequest();
+            }
         }
     }
 }
