@@ -9,7 +9,7 @@
     <form id="form1" runat="server">
         <asp:FileUpload ID="fudImport" runat="server" />
         <asp:Button ID="btnImport" runat="server" Text="匯入" OnClick="btnImport_Click" />
-        <asp:Button ID="Button1" runat="server" Text="備份" OnClick="Button1_Click" />
+        <asp:Button ID="btnBackup" runat="server" Text="備份" OnClick="btnBackup_Click" />
         <asp:GridView ID="gvTask" runat="server" AutoGenerateColumns="false" OnRowDataBound="gvTask_RowDataBound">
             <Columns>
                 <asp:BoundField DataField="Order" HeaderText="順序" />

@@ -19,7 +19,7 @@ namespace UI.SysAdmin.Web
         /// <summary>
         /// Session：批次設定
         /// </summary>
-        private List<TaskViewModel> jTasks
+        private List<TaskViewModel> Tasks
         {
             get { return Session["jTasks"] != null ? Session["jTasks"] as List<TaskViewModel> : null; }
             set { Session["jTasks"] = value; }
@@ -45,7 +45,7 @@ namespace UI.SysAdmin.Web
             // 第一次進入頁面
             if (!Page.IsPostBack)
             {
-                jTasks = null;
+                Tasks = null;
             }
         }
 
@@ -60,7 +60,7 @@ namespace UI.SysAdmin.Web
         private void ReLoad()
         {
             // 指定資料來源
-            gvTask.DataSource = jTasks;
+            gvTask.DataSource = Tasks;
             gvTask.DataBind();
         }
 
@@ -167,7 +167,7 @@ namespace UI.SysAdmin.Web
                         jTaskViewModels.Add(jItem);
                     }
                 }
-                this.jTasks = jTaskViewModels;
+                this.Tasks = jTaskViewModels;
 
                 // 設定是否要備份
                 if (this.PageSettings.IsBackupAfterImport)
@@ -200,7 +200,7 @@ namespace UI.SysAdmin.Web
             var jMethodName = (sender as Button).Text;
             gLogger.Info("執行動作：{0}！", jMethodName);
             var jGridViewRow = (sender as Button).NamingContainer as GridViewRow;
-            var jTask = jTasks?.ElementAtOrDefault(jGridViewRow.RowIndex);
+            var jTask = Tasks?.ElementAtOrDefault(jGridViewRow.RowIndex);
             try
             {
                 if (jTask != null && !string.IsNullOrEmpty(jTask.SqlContent))
@@ -241,7 +241,7 @@ namespace UI.SysAdmin.Web
             var jMethodName = (sender as LinkButton).Text;
             gLogger.Info("執行動作：{0}！", jMethodName);
             var jGridViewRow = (sender as LinkButton).NamingContainer as GridViewRow;
-            var jTask = jTasks?.ElementAtOrDefault(jGridViewRow.RowIndex);
+            var jTask = Tasks?.ElementAtOrDefault(jGridViewRow.RowIndex);
             try
             {
                 // 檔名
@@ -283,7 +283,7 @@ namespace UI.SysAdmin.Web
             var jMethodName = (sender as LinkButton).Text;
             gLogger.Info("執行動作：{0}！", jMethodName);
             var jGridViewRow = (sender as LinkButton).NamingContainer as GridViewRow;
-            var jTask = jTasks?.ElementAtOrDefault(jGridViewRow.RowIndex);
+            var jTask = Tasks?.ElementAtOrDefault(jGridViewRow.RowIndex);
 
             try
             {
@@ -311,7 +311,7 @@ namespace UI.SysAdmin.Web
             }
         }
 
-        protected void Button1_Click(object sender, EventArgs e)
+        protected void btnBackup_Click(object sender, EventArgs e)
         {
             Database jDatabase = new Database();
             jDatabase.BackupData(Server.MapPath("~/DataBak/"), true, this.PageSettings.BackupCount, "");

@@ -21,7 +21,7 @@ namespace UI.SysAdmin.Web.Tests
             Assert.Contains("<title>", jSite.Html);
             Assert.Contains("id=\"fudImport\"", jSite.Html);
             Assert.Contains("id=\"btnImport\"", jSite.Html);
-            Assert.Contains("id=\"Button1\"", jSite.Html);
+            Assert.Contains("id=\"btnBackup\"", jSite.Html);
             Assert.DoesNotContain("<table", jSite.Html);
         }
 
@@ -116,7 +116,7 @@ namespace UI.SysAdmin.Web.Tests
             jSite.Click(0, "btnSqlButtonText");
             System.Threading.Thread.Sleep(1100);
             jStart = DateTime.Now.AddSeconds(-1);
-            jSite.Post("Button1", "備份");
+            jSite.Post("btnBackup", "備份");
             Assert.Contains("CREATE TABLE BackupMark", AssertNewBackup(jStart));
         }
 

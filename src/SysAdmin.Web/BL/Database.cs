@@ -16,8 +16,8 @@ namespace UI.SysAdmin.Web.BL
         /// <param name="pBackupPathName"></param>
         /// <param name="pIsRestrictFileCount"></param>
         /// <param name="pBackupCount"></param>
-        /// <param name="pExternamDbNames"></param>
-        public void BackupData(string pBackupPathName, bool pIsRestrictFileCount, int pBackupCount, string pExternamDbNames)
+        /// <param name="pExternalDbNames"></param>
+        public void BackupData(string pBackupPathName, bool pIsRestrictFileCount, int pBackupCount, string pExternalDbNames)
         {
             // 檢查參數
             if (string.IsNullOrEmpty(pBackupPathName)) throw new ArgumentNullException(nameof(pBackupPathName));
@@ -26,18 +26,18 @@ namespace UI.SysAdmin.Web.BL
             if (this.IsSameHost())
             {
                 // 檢查目標資料夾是否存在
-                string pBackupPath = Path.GetDirectoryName(pBackupPathName);
-                if (!Directory.Exists(pBackupPath)) Directory.CreateDirectory(pBackupPath);
+                string jBackupPath = Path.GetDirectoryName(pBackupPathName);
+                if (!Directory.Exists(jBackupPath)) Directory.CreateDirectory(jBackupPath);
 
                 try
                 {
                     // 備份外部資料庫
-                    if (!string.IsNullOrEmpty(pExternamDbNames))
+                    if (!string.IsNullOrEmpty(pExternalDbNames))
                     {
-                        var jAllExternalDbNames = pExternamDbNames.Split(new string[] { "," }, StringSplitOptions.None);
+                        var jAllExternalDbNames = pExternalDbNames.Split(new string[] { "," }, StringSplitOptions.None);
                         foreach (var jExternalDbName in jAllExternalDbNames)
                         {
-                            ExcuteBackup(pBackupPathName, pIsRestrictFileCount, pBackupCount, jExternalDbName);
+                            ExecuteBackup(pBackupPathName, pIsRestrictFileCount, pBackupCount, jExternalDbName);
                         }
                     }
                 }
@@ -49,10 +49,10 @@ namespace UI.SysAdmin.Web.BL
                 try
                 {
                     // 備份自身資料庫
-                    System.Data.SqlClient.SqlConnection jDBSQLTool = DBSQLTool.NewCn(null);
-                    string jSelfDbName = jDBSQLTool.Database;
-                    jDBSQLTool.Close();
-                    ExcuteBackup(pBackupPathName, pIsRestrictFileCount, pBackupCount, jSelfDbName);
+                    System.Data.SqlClient.SqlConnection jConn = DBSQLTool.NewCn(null);
+                    string jSelfDbName = jConn.Database;
+                    jConn.Close();
+                    ExecuteBackup(pBackupPathName, pIsRestrictFileCount, pBackupCount, jSelfDbName);
                 }
                 catch (Exception ex)
                 {
@@ -72,7 +72,7 @@ namespace UI.SysAdmin.Web.BL
         /// <param name="pIsRestrictFileCount"></param>
         /// <param name="pBackupCount"></param>
         /// <param name="pDbName"></param>
-        private static void ExcuteBackup(string pBackupPathName, bool pIsRestrictFileCount, int pBackupCount, string pDbName)
+        private static void ExecuteBackup(string pBackupPathName, bool pIsRestrictFileCount, int pBackupCount, string pDbName)
         {
             // 產生備份檔名稱
             string jBackupName = string.Format("{0}-{1}.bak", pDbName, DateTime.Now.ToString("yyyyMMdd-HHmmss"));
@@ -96,9 +96,9 @@ namespace UI.SysAdmin.Web.BL
         public bool IsSameHost()
         {
             string jHostName = System.Net.Dns.GetHostName();
-            string jHostName2 = SQL.Database.SelectServerPropertyData("MachineName");
+            string jServerHostName = SQL.Database.SelectServerPropertyData("MachineName");
 
-            bool jIsSameHost = jHostName.ToLower() == jHostName2.ToLower();
+            bool jIsSameHost = jHostName.ToLower() == jServerHostName.ToLower();
             return jIsSameHost;
         }
     }

@@ -40,11 +40,11 @@ namespace UI.SysAdmin.Web.BL
 
         public DataSet ExecuteSqlGetData(string pSql)
         {
-            var jSqlCn = MyLibrary.ConfigExt.GetConnectionString(MyLibrary.EnumExt.ConfigEnum.AdminDb);
-            var jSqlDapter = new System.Data.SqlClient.SqlDataAdapter(pSql, jSqlCn);
+            var jConnectionString = MyLibrary.ConfigExt.GetConnectionString(MyLibrary.EnumExt.ConfigEnum.AdminDb);
+            var jSqlAdapter = new System.Data.SqlClient.SqlDataAdapter(pSql, jConnectionString);
 
             var jDataSet = new DataSet();
-            jSqlDapter.Fill(jDataSet);
+            jSqlAdapter.Fill(jDataSet);
             return jDataSet;
         }
 
