@@ -86,8 +86,6 @@ namespace UI.SysAdmin.Web
         /// <param name="e"></param>
         protected void gvTask_RowDataBound(object sender, GridViewRowEventArgs e)
         {
-            var jGridView = sender as GridView;
-
             if (e.Row.RowType == DataControlRowType.DataRow)
             {
                 // 設定狀態色彩
@@ -111,8 +109,7 @@ namespace UI.SysAdmin.Web
                 }
 
                 // 不同狀態，有不同的顯示
-                LinkButton jLinkButton = null;
-                jLinkButton = e.Row.FindControl("ltnMessage") as LinkButton;
+                LinkButton jLinkButton = e.Row.FindControl("ltnMessage") as LinkButton;
                 if (jLinkButton != null)
                 {
                     if (!string.IsNullOrEmpty(jRow.Message))
@@ -154,7 +151,7 @@ namespace UI.SysAdmin.Web
 
             try
             {
-                List<TaskModel> jTasks = new List<TaskModel>();
+                List<TaskModel> jTasks;
                 this.GetData(out jTasks);
 
                 var jTaskViewModels = new List<TaskViewModel>();

@@ -98,8 +98,7 @@ namespace UI.SysAdmin.Web.BL
             string jHostName = System.Net.Dns.GetHostName();
             string jServerHostName = SQL.Database.SelectServerPropertyData("MachineName");
 
-            bool jIsSameHost = jHostName.ToLower() == jServerHostName.ToLower();
-            return jIsSameHost;
+            return jHostName.ToLower() == jServerHostName.ToLower();
         }
     }
 }

@@ -19,8 +19,7 @@ namespace UI.SysAdmin.Web.BL
         /// <returns></returns>
         public IEnumerable<TaskModel> Create(string pString)
         {
-            var task = YAXLibExt.GetDeserializeData<List<TaskModel>>(pString).OrderBy(x => x.Order).ThenBy(x => x.Name);
-            return task;
+            return YAXLibExt.GetDeserializeData<List<TaskModel>>(pString).OrderBy(x => x.Order).ThenBy(x => x.Name);
         }
 
         /// <summary>
@@ -52,8 +51,7 @@ namespace UI.SysAdmin.Web.BL
         {
             var jCmd = new System.Data.SqlClient.SqlCommand();
             jCmd.CommandText = pSql;
-            var jDataSet = DBSQLTool.GetDBExec(ref jCmd);
-            return jDataSet;
+            return DBSQLTool.GetDBExec(ref jCmd);
         }
     }
 }

@@ -69,8 +69,7 @@ SELECT SERVERPROPERTY(@propertyName)
             gCmd = new SqlCommand();
             gCmd.CommandText = SelectServerPropertySQL();
             DataBaseExt.SetParameter(gCmd, "propertyName", pPropertyName);
-            var jHostName = DBSQLTool.GetDBVal(ref gCmd) as string;
-            return jHostName;
+            return DBSQLTool.GetDBVal(ref gCmd) as string;
         }
 
         #endregion
